@@ -1,7 +1,7 @@
 using ActivityPulse.Lang;
 using ActivityPulse.Pages;
 using System.Text.Json.Serialization;
-using static ActivityPulse.Utils;
+using ActivityPulse.Utils;
 
 namespace ActivityPulse.Models;
 

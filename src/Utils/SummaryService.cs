@@ -1,3 +1,4 @@
+using System.IO;
 using System.Text.Json;
 using ActivityPulse.Models;
 using ActivityPulse.Pages;
@@ -184,7 +185,7 @@ public static class SummaryService
         }).ToList();
     }
 
-    public static List<(DayOfWeek day, long averageSeconds)> GetWeekdayAverages(SummaryData summary)
+    public static List<(DayOfWeek Day, long Seconds)> GetWeekdayAverages(SummaryData summary)
     {
         // The first day of the week follows the UI culture, so the order of the result differs
         // between locales.

@@ -1,0 +1,7 @@
+using System.Windows;
+
+namespace ActivityPulse;
+
+public partial class App : Application
+{
+}

@@ -1,0 +1,9 @@
+namespace ActivityPulse.Utils;
+
+public enum AverageType
+{
+    Week,
+    Month,
+    Year,
+    Day
+}
