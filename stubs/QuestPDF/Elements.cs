@@ -385,15 +385,12 @@ namespace QuestPDF.Elements
         private static SKTypeface Typeface(TextStyle style)
         {
             (string, int) key = (style.Family ?? "", style.Weight ?? 400);
-            lock (typefaces)
+            if (!typefaces.TryGetValue(key, out SKTypeface typeface))
             {
-                if (!typefaces.TryGetValue(key, out SKTypeface typeface))
-                {
-                    typeface = SKTypeface.FromFamilyName(style.Family, new SKFontStyle(key.Item2, (int)SKFontStyleWidth.Normal, SKFontStyleSlant.Upright)) ?? SKTypeface.Default;
-                    typefaces[key] = typeface;
-                }
-                return typeface;
+                typeface = SKTypeface.FromFamilyName(style.Family, new SKFontStyle(key.Item2, (int)SKFontStyleWidth.Normal, SKFontStyleSlant.Upright)) ?? SKTypeface.Default;
+                typefaces[key] = typeface;
             }
+            return typeface;
         }
     }
 

@@ -1,6 +1,7 @@
 using ActivityPulse.Lang;
 using ActivityPulse.Models;
 using ActivityPulse.Utils;
+using ActivityUtils.Data;
 using UglyToad.PdfPig;
 
 namespace ActivityPulse.Tests;
@@ -20,13 +21,11 @@ public class SummaryPdfExporterTests : IDisposable
     // The text of each page of the exported report.
     private string[] Export(SummaryData summary)
     {
-        string file = Path.Combine(DataTrackerPath, "report.pdf");
+        string file = Path.Combine(DataTracker.path, "report.pdf");
         SummaryPdfExporter.Export(summary, file);
         using PdfDocument pdf = PdfDocument.Open(file);
         return pdf.GetPages().Select(p => string.Join(" ", p.GetWords().Select(w => w.Text))).ToArray();
     }
-
-    private static string DataTrackerPath => ActivityUtils.Data.DataTracker.path;
 
     [Fact]
     public void Export_WritesTheReportOfASummary()
@@ -34,7 +33,7 @@ public class SummaryPdfExporterTests : IDisposable
         DateTime week = new DateTime(2024, 3, 4);
         data.WriteDay(week, 7200, new[] { 9, 10 }, ("Editor", 50, 0), ("Browser", 30, 0), ("Mail", 10, 0), ("Chat", 8, 0), ("Music", 5, 0), ("Terminal", 3, 0), ("Notes", 2, 0));
         data.WriteDay(week.AddDays(2), 3600, new[] { 15 }, ("Editor", 40, 0));
-        File.WriteAllText(Path.Combine(DataTrackerPath, "Browser.png"), "not an image");
+        File.WriteAllText(Path.Combine(DataTracker.path, "Browser.png"), "not an image");
 
         string[] pages = Export(Summary(week, AverageType.Week));
         string text = string.Join(" ", pages);
