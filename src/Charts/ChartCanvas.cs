@@ -32,6 +32,6 @@ public class ChartCanvas : Canvas
         // Setting Height here may fire SizeChanged again, but the width check stops another
         // redraw.
         if (HeightForWidth != null) Height = HeightForWidth(ActualWidth);
-        Draw(new WpfChartSurface(this), ActualWidth, Height);
+        Draw(new WpfChartSurface(this), ActualWidth, double.IsNaN(Height) ? ActualHeight : Height);
     }
 }

@@ -218,12 +218,12 @@ public static class SummaryService
 
             if (summary != null)
             {
-                // Old-format files are rebuilt from the raw day data and written back, so opening
-                // this list can be slow when many are stale.
+                // Old-format files are rebuilt from the raw day data and written back once their
+                // period is final, so opening this list can be slow when many are stale.
                 if (summary.Version != 2)
                 {
                     summary = Compute(GetDays(summary.Start, summary.End), summary.Type);
-                    Save(summary);
+                    if (summary.IsFinal) Save(summary);
                 }
                 summaries.Add(summary);
             }

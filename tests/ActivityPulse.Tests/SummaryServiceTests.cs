@@ -73,6 +73,18 @@ public class SummaryServiceTests : IDisposable
     }
 
     [Fact]
+    public void GetCachedSummaries_RebuildsButDoesNotSaveAnOldFileOfAnOpenPeriod()
+    {
+        DateTime month = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
+        string old = Path.Combine(SummaryService.CachePath, $"Month_{month:yyyy-MM-dd}.json");
+        Directory.CreateDirectory(SummaryService.CachePath);
+        File.WriteAllText(old, JsonSerializer.Serialize(new SummaryData { Version = 1, Type = AverageType.Month, Start = month, End = SummaryService.GetPeriodEnd(month, AverageType.Month) }));
+
+        Assert.Equal((2, false), SummaryService.GetCachedSummaries().Select(s => (s.Version, s.IsFinal)).Single());
+        Assert.Equal(1, JsonSerializer.Deserialize<SummaryData>(File.ReadAllText(old)).Version);
+    }
+
+    [Fact]
     public void Delete_RemovesTheCachedFile()
     {
         SummaryData summary = SummaryService.GetSummary(Days(Week, AverageType.Week), AverageType.Week);
