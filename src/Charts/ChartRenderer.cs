@@ -69,7 +69,7 @@ namespace ActivityPulse.Charts
 
         public static List<ChartSlice> BuildAppSlices(SummaryData summary, ChartTheme theme)
         {
-            var slices = summary.Apps.Take(5).Select((a, i) => new ChartSlice
+            var slices = summary.Apps.Take(SummaryData.TopAppCount).Select((a, i) => new ChartSlice
             {
                 Name = a.AppName,
                 Seconds = a.Seconds,
@@ -86,7 +86,7 @@ namespace ActivityPulse.Charts
         /// independent of how quickly the animation has progressed.</summary>
         public static List<ChartSlice> BuildStackLegend(SummaryData summary, ChartTheme theme)
         {
-            var slices = summary.Apps.Take(5).Select((a, i) => new ChartSlice
+            var slices = summary.Apps.Take(SummaryData.TopAppCount).Select((a, i) => new ChartSlice
             {
                 Name = a.AppName,
                 Color = theme.AppColors[i],

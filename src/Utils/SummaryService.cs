@@ -26,7 +26,7 @@ public static class SummaryService
 
             // Files with any other Version are ignored here and rebuilt below, which overwrites
             // them once the period is final.
-            if (cached != null && cached.Version == 2)
+            if (cached != null && cached.Version == SummaryData.CurrentVersion)
             {
                 return cached;
             }
@@ -52,7 +52,7 @@ public static class SummaryService
 
         SummaryData summary = new SummaryData
         {
-            Version = 2,
+            Version = SummaryData.CurrentVersion,
             Type = type,
             Start = start,
             End = end,
@@ -106,7 +106,7 @@ public static class SummaryService
         summary.HourlySeconds = hourly.ToList();
 
         // Split each day's usage across the top 5 apps of the period (plus "Other")
-        List<string> topApps = summary.Apps.Take(5).Select(a => a.AppName).ToList();
+        List<string> topApps = summary.Apps.Take(SummaryData.TopAppCount).Select(a => a.AppName).ToList();
 
         for (int i = 0; i < summary.Days.Count; i++)
         {
@@ -220,7 +220,7 @@ public static class SummaryService
             {
                 // Old-format files are rebuilt from the raw day data and written back once their
                 // period is final, so opening this list can be slow when many are stale.
-                if (summary.Version != 2)
+                if (summary.Version != SummaryData.CurrentVersion)
                 {
                     summary = Compute(GetDays(summary.Start, summary.End), summary.Type);
                     if (summary.IsFinal) Save(summary);
