@@ -166,7 +166,7 @@ namespace ActivityPulse.Charts
             double top = 10 + (showValues ? 8 * fs : 0);
             // Legend rows are computed first because their count decides how much space is left
             // below the plot.
-            List<List<(ChartSlice slice, string name, double width)>> legendRows = LayoutLegend(legend, width - 34 * fs - right, 7.5 * fs);
+            List<List<(ChartSlice slice, string name, double width)>> legendRows = LayoutLegend(legend, width - left - right, 7.5 * fs);
             double bottomSpace = 16 * fs + (legendRows.Count > 0 ? 6 * fs + legendRows.Count * 12 * fs : 0);
             double plotW = width - left - right, plotH = height - top - bottomSpace;
             double bottom = top + plotH;

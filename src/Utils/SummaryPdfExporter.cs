@@ -199,7 +199,7 @@ namespace ActivityPulse.Utils
         {
             // The base height is 200, plus 18 for a legend row, which gives 218 for the stacked
             // chart.
-            var height = 200 + (legend != null ? 18 : 0);
+            var height = ChartRenderer.BarChartHeight + (legend != null ? 18 : 0);
             var surface = new SvgChartSurface(ChartWidth, height, Font);
             ChartRenderer.BarChart(surface, ChartWidth, height, bars, Theme, showValues, legend, minAxisHours);
             return surface.ToString();
