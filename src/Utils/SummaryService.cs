@@ -134,16 +134,16 @@ public static class SummaryService
             return;
         }
 
-        int[] timestamps = new int[24];
+        int[] samplesPerHour = new int[24];
 
         foreach (DateTime time in gData.timeUsed)
         {
-            timestamps[time.Hour]++;
+            samplesPerHour[time.Hour]++;
         }
 
         for (int i = 0; i < 24; i++)
         {
-            hourly[i] += gData.gesSecondsUsed * timestamps[i] / gData.timeUsed.Count;
+            hourly[i] += gData.gesSecondsUsed * samplesPerHour[i] / gData.timeUsed.Count;
         }
     }
 
@@ -190,7 +190,7 @@ public static class SummaryService
         // The first day of the week follows the UI culture, so the order of the result differs
         // between locales.
         DayOfWeek first = System.Globalization.CultureInfo.CurrentUICulture.DateTimeFormat.FirstDayOfWeek;
-        List<(DayOfWeek day, long averageSeconds)> result = new List<(DayOfWeek day, long averageSeconds)>();
+        List<(DayOfWeek Day, long Seconds)> result = new List<(DayOfWeek Day, long Seconds)>();
 
         for (int i = 0; i < 7; i++)
         {
